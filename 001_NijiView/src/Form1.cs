@@ -232,9 +232,11 @@ namespace NijiView
 		/// Runs on the worker thread and loops until working is cleared, rereading the thread each
 		/// pass; the counter i is not reset between passes, so once more than 51 images have been
 		/// attempted every later pass adds nothing.
+		/// A link tried in an earlier pass is neither downloaded nor added again.
 		/// </summary>
 		private void down() {
 			int i = 0;
+			List<string> triedUrls = new List<string>();
 			string url = "http://yomi.bbspink.com/ascii2d/dat/1217856006.dat";
 			do {
 				string[] imgUrlList = wi2ch.getImageUrlList(url);
@@ -249,6 +251,10 @@ namespace NijiView
 					if (50 < i) {
 						break;
 					}
+					if (triedUrls.Contains(imgUrl)) {
+						continue;
+					}
+					triedUrls.Add(imgUrl);
 					// Returns null on any failure, in which case the image is skipped but still
 					// counts toward i.
 					System.Drawing.Image tempImg = this.downloadImage(imgUrl);
