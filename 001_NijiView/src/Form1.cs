@@ -311,7 +311,7 @@ namespace NijiView
 				rootPath = "img";
 				if (!Directory.Exists(rootPath)) Directory.CreateDirectory(rootPath);
 			}
-			string outputDir = rootPath + "\\" + saveDir;
+			string outputDir = Path.Combine(rootPath, saveDir);
 			// CreateDirectory also builds any missing parents, so a configured root need not exist
 			// yet.
 			if (!Directory.Exists(outputDir)) Directory.CreateDirectory(outputDir);
@@ -321,7 +321,7 @@ namespace NijiView
 				// Names restart at testPic0 on every save, so a second save on the same day or
 				// month overwrites earlier files.
 				string filename = string.Format("testPic{0}.jpg", i);
-				string outputFilename = outputDir + "\\" + filename;
+				string outputFilename = Path.Combine(outputDir, filename);
 				image.getImage().Save(outputFilename, System.Drawing.Imaging.ImageFormat.Jpeg);
 				i++;
 			}
