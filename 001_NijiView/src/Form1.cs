@@ -336,7 +336,7 @@ namespace NijiView
 
 		private void menuOriginalViewer_Click(object sender, System.EventArgs e)
 		{
-
+			thumbViewer1.openOriginalViewForm();
 		}
 
 		private void menuDownStart_Click(object sender, System.EventArgs e)

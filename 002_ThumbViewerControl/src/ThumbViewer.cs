@@ -133,7 +133,7 @@ namespace ThumbViewerControl
 			selectedIndex = newSelectedIndex;		
 		}
 
-		protected void openOriginalViewForm()
+		public void openOriginalViewForm()
 		{
 			if (selectedIndex < 0) return;
 			OriginalViewForm viewer = new OriginalViewForm(this);
