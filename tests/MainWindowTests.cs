@@ -45,22 +45,37 @@ namespace NijiView.Tests
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
             IWebProxy proxy = WebRequest.DefaultWebProxy;
-            using (Process server = Process.Start(start))
+            ThreadReadCounter counter = new ThreadReadCounter(port);
+            Process server = null;
             using (new TempWorkingFolder())
             using (Form1 form = new Form1())
             {
                 try
                 {
-                    server.StandardOutput.ReadLine();
-                    WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
+                    WebRequest.DefaultWebProxy = counter;
                     form.Show();
                     ThumbViewer viewer = UI.Find<ThumbViewer>(form, "thumbViewer1");
+                    FieldInfo workerField = typeof(Form1).GetField("workerThread", BindingFlags.NonPublic | BindingFlags.Instance);
+                    // Before the board answers, passes find nothing and the worker goes on.
                     UI.ClickMenu(form, "編集(&E)", "ダウンロードスタート");
+                    Thread worker = (Thread)workerField.GetValue(form);
+                    Assert.True(UI.PumpUntil(() => counter.Reads >= 2, 10000));
+                    server = Process.Start(start);
+                    server.StandardOutput.ReadLine();
+                    UI.ClickMenu(form, "編集(&E)", "ダウンロードスタート");
+                    Assert.Same(worker, workerField.GetValue(form));
                     Assert.True(UI.PumpUntil(() => viewer.getWebImage().Length >= 3, 30000));
-                    // Later passes reread the thread meanwhile.
+                    // Later passes reread the thread meanwhile, a second apart.
+                    int reads = counter.Reads;
                     UI.PumpUntil(() => false, 2000);
+                    Assert.InRange(counter.Reads - reads, 1, 6);
                     UI.ClickMenu(form, "編集(&E)", "ダウンロードストップ");
-                    Thread worker = (Thread)typeof(Form1).GetField("workerThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                    Assert.True(UI.PumpUntil(() => !worker.IsAlive, 10000));
+                    // A new worker skips what the first one added.
+                    UI.ClickMenu(form, "編集(&E)", "ダウンロードスタート");
+                    UI.PumpUntil(() => false, 1500);
+                    UI.ClickMenu(form, "編集(&E)", "ダウンロードストップ");
+                    worker = (Thread)workerField.GetValue(form);
                     Assert.True(UI.PumpUntil(() => !worker.IsAlive, 10000));
 
                     Assert.Equal(new[] {
@@ -69,11 +84,18 @@ namespace NijiView.Tests
                         "http://img.nijiup.example/src/1217856100.jpg" },
                         viewer.getWebImage().Select(w => w.getImageURL()));
                     Assert.Equal("Images : 3/4", UI.Find<StatusBar>(form, "statusBar").Text);
+                    // Closing after the worker has ended raises nothing.
+                    Exception closing = null;
+                    ThreadExceptionEventHandler seen = delegate(object sender, ThreadExceptionEventArgs e) { closing = e.Exception; };
+                    Application.ThreadException += seen;
+                    form.Close();
+                    Application.ThreadException -= seen;
+                    Assert.Null(closing);
                 }
                 finally
                 {
                     WebRequest.DefaultWebProxy = proxy;
-                    server.Kill();
+                    if (server != null) server.Kill();
                 }
             }
         }

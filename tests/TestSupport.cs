@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -70,6 +71,33 @@ namespace NijiView.Tests
                 Thread.Sleep(10);
             }
             return done();
+        }
+    }
+
+    /// <summary>
+    /// The stand-in on 127.0.0.1 as the programs' proxy, counting how often a thread is read.
+    /// </summary>
+    public sealed class ThreadReadCounter : IWebProxy
+    {
+        private readonly Uri address;
+        public int Reads;
+
+        public ThreadReadCounter(int port)
+        {
+            address = new Uri("http://127.0.0.1:" + port);
+        }
+
+        public ICredentials Credentials { get; set; }
+
+        public Uri GetProxy(Uri destination)
+        {
+            if (destination.AbsolutePath.EndsWith(".dat")) Interlocked.Increment(ref Reads);
+            return address;
+        }
+
+        public bool IsBypassed(Uri host)
+        {
+            return false;
         }
     }
 }

@@ -38,9 +38,10 @@ namespace NijiView
 
 		private WebImageLib.IWebImage wi2ch = new ImagesFrom2ch();
 		private System.Threading.Thread workerThread = null;
-		private bool working = false;
+		private volatile bool working = false;
 		private int imgCount = 0;
 		private int totalImgNum = 0;
+		private List<string> triedUrls = new List<string>();
 		private Settings appSettings = null;
 		private OptionForm optionForm = null;
 
@@ -229,17 +230,22 @@ namespace NijiView
 		}
 
 		/// <summary>
-		/// Runs on the worker thread and loops until working is cleared, rereading the thread each
-		/// pass; the counter i is not reset between passes, so once more than 51 images have been
-		/// attempted every later pass adds nothing.
-		/// A link tried in an earlier pass is neither downloaded nor added again.
+		/// Runs on the worker thread and loops until working is cleared, rereading the thread a second
+		/// after each pass; the counter i is not reset between passes, so once more than 51 images
+		/// have been attempted every later pass adds nothing.
+		/// A link tried before, by this worker or an earlier one, is neither downloaded nor added again.
 		/// </summary>
 		private void down() {
 			int i = 0;
-			List<string> triedUrls = new List<string>();
 			string url = "http://yomi.bbspink.com/ascii2d/dat/1217856006.dat";
 			do {
-				string[] imgUrlList = wi2ch.getImageUrlList(url);
+				string[] imgUrlList;
+				try {
+					imgUrlList = wi2ch.getImageUrlList(url);
+				} catch (WebException) {
+					// The thread could not be read: this pass finds no links and the next reads it again.
+					imgUrlList = new string[0];
+				}
 				// Overwritten on each pass, so the status bar total reflects only the latest list.
 				totalImgNum = imgUrlList.Length;
 				foreach (string imgUrl in imgUrlList) {
@@ -265,6 +271,7 @@ namespace NijiView
 					}
 					i += 1;
 				}
+				Thread.Sleep(1000);
 			} while (working);
 			working = false;
 		}
@@ -342,6 +349,9 @@ namespace NijiView
 		private void menuDownStart_Click(object sender, System.EventArgs e)
 		{
 			this.working = true;
+			// A worker that is still running (after Stop it ends at its next check) carries on, so
+			// no second one is started.
+			if (this.workerThread != null && this.workerThread.IsAlive) return;
 			this.workerThread = new Thread(new ThreadStart(down));
 			this.workerThread.Name = "AddImage";
 			//メイン画面が終了した際、スレッドは残したまま終了してしまうため、
@@ -379,7 +389,7 @@ namespace NijiView
 			statusBar.Text = "スレッド停止中...";
 			// The worker is suspended, not stopped; being a background thread it ends with the
 			// process.
-			if (this.workerThread != null) this.workerThread.Suspend();
+			if (this.workerThread != null && this.workerThread.IsAlive) this.workerThread.Suspend();
 			statusBar.Text = "終了します";
 			base.OnClosed (e);
 		}
