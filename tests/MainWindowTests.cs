@@ -126,10 +126,13 @@ namespace NijiView.Tests
                     viewer.Add(marked);
                     marked.setSavePic(true);
                     UI.ClickMenu(form, "編集(&E)", "画像の保存");
+                    UI.ClickMenu(form, "編集(&E)", "画像の保存");
                 }
 
                 string saved = Path.Combine(root, DateTime.Now.ToString(rootAndDaySet ? "yyyyMMdd" : "yyyyMM"), "testPic0.jpg");
-                Assert.Equal(new[] { saved }, Directory.GetFiles(folder.Path, "*.jpg", SearchOption.AllDirectories));
+                // The second save keeps the first one's file.
+                Assert.Equal(new[] { saved, Path.Combine(Path.GetDirectoryName(saved), "testPic1.jpg") },
+                    Directory.GetFiles(folder.Path, "*.jpg", SearchOption.AllDirectories).OrderBy(f => f));
                 using (Image image = Image.FromFile(saved))
                 {
                     Assert.Equal(ImageFormat.Jpeg, image.RawFormat);

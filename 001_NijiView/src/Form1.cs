@@ -325,8 +325,9 @@ namespace NijiView
 
 			int i = 0;
 			foreach (WebImage image in saveImages) {
-				// Names restart at testPic0 on every save, so a second save on the same day or
-				// month overwrites earlier files.
+				// Names already in the folder are skipped, so a second save on the same day or
+				// month adds to the earlier files.
+				while (File.Exists(Path.Combine(outputDir, string.Format("testPic{0}.jpg", i)))) i++;
 				string filename = string.Format("testPic{0}.jpg", i);
 				string outputFilename = Path.Combine(outputDir, filename);
 				image.getImage().Save(outputFilename, System.Drawing.Imaging.ImageFormat.Jpeg);
