@@ -219,7 +219,11 @@ namespace NijiView
 			try {
 				webClient = new WebClient();
 				stream = webClient.OpenRead(url);
-				image = System.Drawing.Image.FromStream(stream);
+				// GDI+ reads the stream again when the image is saved, so the image keeps a copy
+				// that stays open.
+				System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
+				stream.CopyTo(memoryStream);
+				image = System.Drawing.Image.FromStream(memoryStream);
 			} catch {
 			} finally {
 				if (stream != null) stream.Close();
