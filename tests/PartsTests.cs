@@ -37,9 +37,9 @@ namespace NijiView.Tests
         private static ThumbViewer ShowViewer(Form form, WebImage[] images)
         {
             ThumbViewer viewer = new ThumbViewer();
-            // Three 160-pixel columns with their 10-pixel gaps.
-            viewer.Size = new Size(510, 400);
-            form.ClientSize = new Size(520, 420);
+            // Three 160-pixel columns with their 10-pixel gaps, and an empty strip to their right.
+            viewer.Size = new Size(600, 400);
+            form.ClientSize = new Size(610, 420);
             form.Controls.Add(viewer);
             form.Show();
             foreach (WebImage image in images) viewer.Add(image);
@@ -77,6 +77,11 @@ namespace NijiView.Tests
 
                 UI.Press(viewer, Keys.Space);
                 Assert.Equal(new[] { images[3] }, viewer.getSaveImages());
+
+                UI.Click(viewer, 180, 10);
+                Assert.Equal(1, viewer.getSelectedIndex());
+                UI.Click(viewer, 560, 10);
+                Assert.Equal(1, viewer.getSelectedIndex());
             }
         }
 

@@ -62,6 +62,13 @@ namespace NijiView.Tests
                 .Invoke(control, new object[] { new KeyEventArgs(key) });
         }
 
+        /// <summary>A single left click as the control's mouse handler receives it.</summary>
+        public static void Click(Control control, int x, int y)
+        {
+            typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+        }
+
         public static bool PumpUntil(Func<bool> done, int milliseconds)
         {
             DateTime end = DateTime.Now.AddMilliseconds(milliseconds);

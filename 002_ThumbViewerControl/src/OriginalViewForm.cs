@@ -198,6 +198,8 @@ namespace ThumbViewerControl
 				
 				Font font = new Font("Ariel", 14);
 				g.DrawString("Save", font, Brushes.Blue, x, y);
+				font.Dispose();
+				g.Dispose();
 			}
 		}
 	}

@@ -78,7 +78,7 @@ namespace ThumbViewerControl
 			
 			updateRowsCols();
 			// Paints the new thumbnail at once instead of waiting for a full repaint.
-			drawOne(CreateGraphics(), aryWebImage.Count - 1);
+			using (Graphics g = CreateGraphics()) drawOne(g, aryWebImage.Count - 1);
 		}
 		
 		public void drawOne(Graphics g, int index)
@@ -128,6 +128,7 @@ namespace ThumbViewerControl
 			Graphics g = CreateGraphics();
 			if (selectedIndex != -1) drawOne(g, selectedIndex);
 			drawOne(g, newSelectedIndex);
+			g.Dispose();
 			Invalidate();
 
 			selectedIndex = newSelectedIndex;		
@@ -256,8 +257,9 @@ namespace ThumbViewerControl
 			int r = (e.Y - AutoScrollPosition.Y) / (thumbHeight + paddingHeight);
 			
 			int index = r * cols + c;
-			// A click below the last image gives -1, which OnMouseDown ignores.
-			if (index > aryWebImage.Count - 1) index = -1;
+			// A click below the last image, or right of the last column, gives -1, which
+			// OnMouseDown ignores.
+			if (c >= cols || index > aryWebImage.Count - 1) index = -1;
 			return index;
 		}
 		
