@@ -223,6 +223,7 @@ namespace NijiView
 				// that stays open.
 				System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
 				stream.CopyTo(memoryStream);
+				memoryStream.Position = 0;
 				image = System.Drawing.Image.FromStream(memoryStream);
 			} catch {
 			} finally {
