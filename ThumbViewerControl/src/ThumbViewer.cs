@@ -65,14 +65,14 @@ namespace ThumbViewerControl
 		{
 			Image binaryImage = webImage.getImage();
 			
-			Bitmap bhuge;
+			Bitmap thumbBitmap;
 			// Scales the thumbnail to fit its cell while keeping the aspect ratio. For example,
 			// 800x600 becomes 160x120 and 600x800 becomes 90x120.
 			if (binaryImage.Width > binaryImage.Height)
-				bhuge = new System.Drawing.Bitmap(binaryImage, thumbWidth, thumbWidth * binaryImage.Height / binaryImage.Width);
+				thumbBitmap = new System.Drawing.Bitmap(binaryImage, thumbWidth, thumbWidth * binaryImage.Height / binaryImage.Width);
 			else
-				bhuge = new System.Drawing.Bitmap(binaryImage, thumbHeight * binaryImage.Width / binaryImage.Height, thumbHeight);
-			webImage.setThumbBitmap(bhuge);
+				thumbBitmap = new System.Drawing.Bitmap(binaryImage, thumbHeight * binaryImage.Width / binaryImage.Height, thumbHeight);
+			webImage.setThumbBitmap(thumbBitmap);
 			
 			aryWebImage.Add(webImage);
 			
