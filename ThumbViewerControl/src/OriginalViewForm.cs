@@ -69,7 +69,6 @@ namespace ThumbViewerControl
 			if (index < 0 || index >= aryWebImage.Length) return;
 			Image image = aryWebImage[index].getImage();
 			this.pictureBox1.Image = image;
-			int ScreenWidth = Screen.GetBounds(this).Width;
 			int ScreenHeight = Screen.GetBounds(this).Height;
 			
 			// Measured before resizing: the form's extra width and height around pictureBox1.

@@ -109,8 +109,8 @@ namespace ThumbViewerControl
 			float rHeight = (float)h / image.Height;
 			float ratio = System.Math.Min(rWidth, rHeight);
 			
-			rWidth = (float)(image.Width * ratio);
-			rHeight = (float)(image.Height * ratio);
+			rWidth = image.Width * ratio;
+			rHeight = image.Height * ratio;
 			
 			g.DrawImage(image, x + (w -rWidth)/ 2, y + (h - rHeight)/2, rWidth, rHeight);
 		}		
@@ -206,7 +206,6 @@ namespace ThumbViewerControl
 			if (e.KeyCode == Keys.Enter) openOriginalViewForm();			
 			else if (e.KeyCode == Keys.Right) 
 			{
-				int c = selectedIndex % cols;
 				if (selectedIndex < aryWebImage.Length - 1)
 					changeSelectedImage(selectedIndex + 1);				
 			}
